@@ -51,7 +51,7 @@ namespace Dalvavo {
                 // Example: count "10" is 16 bytes; in word mode the stored count becomes "08" and
                 // each pair of hex digits is turned into one character.
                 int anzahl = Convert.ToInt16(input.Substring(i, 2), 16); // get the amout of data bytes, cause we need 16bit words in word mode, but only get 8bit we have to read 2 bytes
-                HEXMSGStr += String.Format("{0:x2}", anzahl / (wordMode ? 2 : 1));
+                HEXMSGStr += String.Format("{0:X2}", anzahl / (wordMode ? 2 : 1));
                 i = i + 2;
                 for (int j = 0; j < anzahl; j++) { // all these bytes are data we need to convert
                     if (wordMode) {

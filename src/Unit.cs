@@ -110,9 +110,7 @@ namespace Dalvavo {
         }
 
         public int CompareTo(Unit rhs) {
-            // Subtraction can overflow for IpInt values of opposite sign, for example 0x7F000001
-            // minus a negative value, which gives the wrong sign.
-            return this.IpInt - rhs.IpInt;
+            return this.IpInt.CompareTo(rhs.IpInt);
         }
 
         #endregion
