@@ -89,7 +89,7 @@ namespace Dalvavo {
             }
             foreach (Unit unit in units) {
                 Console.WriteLine(String.Join("\t", unit.IpString, unit.MACString, unit.Name, unit.Firmware,
-                                              unit.Processor, unit.UpTime, unit.DhcpOrStatic, unit.Gate,
+                                              unit.Processor, Convert.ToString(unit.UpTime), unit.DhcpOrStatic, unit.Gate,
                                               unit.Mask, unit.FiDo) + (unit.Ssl ? "\tSSL" : ""));
             }
         }
