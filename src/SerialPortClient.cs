@@ -72,6 +72,8 @@ namespace Dalvavo {
             if (!serialPort.IsOpen) {
                 serialPort.Open();
             }
+            // The handler is detached until the answer is read, so it cannot take its bytes.
+            serialPort.DataReceived -= new SerialDataReceivedEventHandler(DataReceivedHandler);
             serialPort.Write(bin, 0, bin.Count());
 
             // this has to be read, to flush the serial buffer
@@ -79,6 +81,7 @@ namespace Dalvavo {
             // Read may return fewer than five bytes, and it throws TimeoutException if nothing
             // arrives within 500 ms.
             serialPort.Read(readBuffer, 0, returnMsgLen);
+            serialPort.DataReceived += new SerialDataReceivedEventHandler(DataReceivedHandler);
         }
 
         /// <summary>

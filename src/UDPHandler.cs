@@ -20,13 +20,13 @@ namespace Dalvavo {
         /// <returns>the list of answers</returns>
         public static List<byte[]> broadcast(String listenEndPointIP) {
             List<byte[]> recBytes = new List<byte[]>();
-            // The client created here is replaced below without being closed; only the second one
-            // is closed.
+            // The client created here is closed below before it is replaced.
             UdpClient udpClient = new UdpClient();
             try {
                 // Binding to the given local address picks which network interface the broadcast
                 // leaves from; port 0 lets the system choose the port.
                 IPEndPoint localEndPoint = new IPEndPoint(IPAddress.Parse(listenEndPointIP), 0);
+                udpClient.Close();
                 udpClient = new UdpClient(localEndPoint);
 
                 Byte[] sendBytes = Encoding.ASCII.GetBytes("W");
@@ -77,6 +77,7 @@ namespace Dalvavo {
             UdpClient udpClient = new UdpClient();
             try {
                 IPEndPoint localEndPoint = new IPEndPoint(IPAddress.Parse(listenEndPointIP), 0);
+                udpClient.Close();
                 udpClient = new UdpClient(localEndPoint);
 
                 Byte[] sendBytes = Encoding.ASCII.GetBytes("W");
@@ -124,6 +125,7 @@ namespace Dalvavo {
             UdpClient udpClient = new UdpClient();
             try {
                 IPEndPoint localEndPoint = new IPEndPoint(IPAddress.Parse(listenEndPointIP), 0);
+                udpClient.Close();
                 udpClient = new UdpClient(localEndPoint);
 
                 IPEndPoint endPoint = new IPEndPoint(IPAddress.Parse(sendToIp), 9999);
