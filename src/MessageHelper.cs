@@ -182,7 +182,7 @@ namespace Dalvavo {
 
             // create the flags byte for FiDo and Restart
             // but use it in a hex way for 2 byte format
-            tmsg.AddRange(countToHexLen((int)mask));
+            tmsg.AddRange(countToHexLen(mask));
             tmsg.AddRange(flagBytes(fido, restart));
 
             return tmsg;
@@ -212,9 +212,7 @@ namespace Dalvavo {
             List<byte> flags = countToHexLen(bytes[0]);
             // The two hex characters are sent in swapped order: value 6 becomes "06" and is sent
             // as '6','0'.
-            List<byte> flagBytes = new List<byte>() { flags[1], flags[0] };
-
-            return flagBytes;
+            return new List<byte>() { flags[1], flags[0] };
 
 
         }

@@ -29,10 +29,7 @@ namespace Dalvavo {
         #region methods
 
         public static List<String> getComPorts() {
-            List<String> names = new List<String>();
-
-            // The returned list is replaced here, so the list created just above is discarded.
-            names = SerialPort.GetPortNames().ToList();
+            List<String> names = SerialPort.GetPortNames().ToList();
             names.Sort();
 
             return names;

@@ -71,7 +71,7 @@ namespace Dalvavo {
                 currByteList.Clear();
                 // If the length goes beyond the remaining bytes this throws, and getUnits drops
                 // the whole answer.
-                for (int j = 0; j < (int)byteList[1] + 2; j++) {
+                for (int j = 0; j < byteList[1] + 2; j++) {
                     currByteList.Add(byteList[j]);
                 }
                 byteList.RemoveRange(0, currByteList.Count());
@@ -115,10 +115,10 @@ namespace Dalvavo {
                     case (Byte)'U':
                         // Uptime in seconds, least significant byte first; for example bytes 10 0E
                         // 00 00 give 3600 seconds, which is one hour.
-                        int time = (Int32)(currByteList[3] << 24);
-                        time |= (Int32)(currByteList[2] << 16);
-                        time |= (Int32)(currByteList[1] << 8);
-                        time |= (Int32)currByteList[0];
+                        int time = currByteList[3] << 24;
+                        time |= currByteList[2] << 16;
+                        time |= currByteList[1] << 8;
+                        time |= currByteList[0];
                         unit.UpTime = new UpTime();
                         unit.UpTime.upTime = time;
                         unit.UpTimeInt = time;

@@ -151,12 +151,10 @@ namespace Dalvavo {
         /// <param name="ipAddress"></param>
         /// <returns></returns>
         public static int getLongIPAddress(string ipAddress) {
-            long longIPAddress = 0; //store IP here
             IPAddress ipaddr = IPAddress.Parse(ipAddress);
             byte[] addrbytes = ipaddr.GetAddressBytes();
             int num = BitConverter.ToInt32(addrbytes, 0);
-            longIPAddress = IPAddress.NetworkToHostOrder(num);
-            return (int)longIPAddress;
+            return IPAddress.NetworkToHostOrder(num);
         }
 
         /// <summary>
@@ -166,14 +164,10 @@ namespace Dalvavo {
         /// <returns></returns>
         public static String parseIPtoString(int IPNumber) {
             int n1 = (IPNumber >> 24) & 0xff;
-            string s1 = n1.ToString();
             int n2 = (IPNumber >> 16) & 0xff;
-            string s2 = n2.ToString();
             int n3 = (IPNumber >> 8) & 0xff;
-            string s3 = n3.ToString();
             int n4 = (IPNumber) & 0xff;
-            string s4 = n4.ToString();
-            return s1 + "." + s2 + "." + s3 + "." + s4;
+            return n1 + "." + n2 + "." + n3 + "." + n4;
         }
 
         /// <summary>
@@ -183,9 +177,8 @@ namespace Dalvavo {
         /// <returns></returns>
         public static List<byte> HLfromCount(int count) {
 
-            int bytlenInt = (int)count;
             // Throws OverflowException for counts below 0 or above 65535.
-            UInt16 bytlenShrt = Convert.ToUInt16(bytlenInt);
+            UInt16 bytlenShrt = Convert.ToUInt16(count);
             Byte high = (byte)(bytlenShrt >> 8);
             Byte low = (byte)(bytlenShrt & 0xFF);
 
