@@ -29,14 +29,14 @@ namespace Dalvavo {
         /// <param name="args">input: [-k password] command and its arguments</param>
         /// <returns>0, or 1 after printing the usage</returns>
         public static int Main(String[] args) {
-            int a = 0;
+            int offset = 0;
             if (args.Length >= 2 && args[0] == "-k") {
                 SettingsHandler.useEncryption = true;
                 SettingsHandler.encryptionPw = args[1];
-                a = 2;
+                offset = 2;
             }
-            String command = args.Length > a ? args[a] : String.Empty;
-            int count = args.Length - a;
+            String command = args.Length > offset ? args[offset] : String.Empty;
+            int count = args.Length - offset;
             List<byte> frame;
 
             if (command == "ports" && count >= 1) {
@@ -45,29 +45,29 @@ namespace Dalvavo {
                 }
                 return 0;
             } else if (command == "search" && count >= 2) {
-                printUnits(UDPHandler.broadcast(args[a + 1]));
+                printUnits(UDPHandler.broadcast(args[offset + 1]));
                 return 0;
             } else if (command == "find" && count >= 3) {
-                printUnits(UDPHandler.unicast(args[a + 1], args[a + 2]));
+                printUnits(UDPHandler.unicast(args[offset + 1], args[offset + 2]));
                 return 0;
             } else if (command == "config" && count >= 11) {
-                frame = MessageHelper.createTMsg(int.Parse(args[a + 3]), args[a + 4], args[a + 5],
-                                                 Boolean.Parse(args[a + 6]), Boolean.Parse(args[a + 7]),
-                                                 args[a + 8], args[a + 9], args[a + 10]);
+                frame = MessageHelper.createTMsg(int.Parse(args[offset + 3]), args[offset + 4], args[offset + 5],
+                                                 Boolean.Parse(args[offset + 6]), Boolean.Parse(args[offset + 7]),
+                                                 args[offset + 8], args[offset + 9], args[offset + 10]);
             } else if (command == "flash" && count >= 4) {
-                frame = MessageHelper.createEMsg(args[a + 3]);
+                frame = MessageHelper.createEMsg(args[offset + 3]);
             } else if (command == "trap" && count >= 4) {
-                frame = MessageHelper.createEMsg(int.Parse(args[a + 3]));
+                frame = MessageHelper.createEMsg(int.Parse(args[offset + 3]));
             } else {
                 Console.Error.WriteLine(usage);
                 return 1;
             }
 
             // the unit is an IP address or else a serial port name
-            String unit = args[a + 2];
+            String unit = args[offset + 2];
             IPAddress unitIp;
             if (IPAddress.TryParse(unit, out unitIp)) {
-                UDPHandler.sendParameters(frame, args[a + 1], unit);
+                UDPHandler.sendParameters(frame, args[offset + 1], unit);
             } else {
                 SerialPortClient.setPort(unit);
                 SerialPortClient.initSerialPort();

@@ -26,14 +26,14 @@ namespace Dalvavo {
         public List<Unit> getUnits(List<byte[]> answers) {
             // Clearing the shared list also empties any list returned earlier.
             mUnits.Clear();
-            foreach (byte[] unit in answers) {
+            foreach (byte[] answer in answers) {
                 // Answers shorter than the 5-byte header are skipped.
-                if (unit == null || unit.Length < 5) {
+                if (answer == null || answer.Length < 5) {
                     continue;
                 }
                 // cut five bytes from the original answer to retrieve a clean unit
-                byte[] dataUnit = new byte[unit.Length - 5];
-                System.Buffer.BlockCopy(unit, 5, dataUnit, 0, dataUnit.Length);
+                byte[] dataUnit = new byte[answer.Length - 5];
+                System.Buffer.BlockCopy(answer, 5, dataUnit, 0, dataUnit.Length);
                 // Any parsing error drops only this answer; the other answers are still added.
                 try {
                     // create a unit by parsing the unit data answer message

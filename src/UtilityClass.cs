@@ -224,14 +224,13 @@ namespace Dalvavo {
         /// <param name="bytes">the data byte to calc checksum</param>
         /// <returns></returns>
         public static byte calcCheckSum(List<byte> bytes) {
-            //1. transform a in Byte
-            byte a = 0;
-            a = Convert.ToByte(0);
+            //1. start the checksum at zero
+            byte checksum = 0;
             //2. calc the checkcum
             for (int i = 1; i < bytes.Count; i++) {
-                a = Convert.ToByte(Convert.ToInt16(a) ^ Convert.ToInt16(bytes[i])); // c# doesn't have a xor byte version
+                checksum = Convert.ToByte(Convert.ToInt16(checksum) ^ Convert.ToInt16(bytes[i])); // c# doesn't have a xor byte version
             }
-            return a;
+            return checksum;
         }
 
         /// <summary>
